@@ -23,7 +23,14 @@ public class SimpleHttpServer
             while (true)
             {
                 HttpListenerContext context = await _listener.GetContextAsync();
-                ProcessRequest(context);
+                try
+                {
+                    ProcessRequest(context);
+                }
+                catch
+                {
+                    context.Response.Abort();
+                }
             }
         }
         catch
@@ -33,8 +40,8 @@ public class SimpleHttpServer
 
     private void ProcessRequest(HttpListenerContext context)
     {
-        string filePath = Path.Combine(_basePath, context.Request.Url.LocalPath.TrimStart('/'));
-        if (File.Exists(filePath))
+        string filePath = Path.GetFullPath(Path.Combine(_basePath, context.Request.Url.LocalPath.TrimStart('/')));
+        if (filePath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(_basePath)) + Path.DirectorySeparatorChar, StringComparison.Ordinal) && File.Exists(filePath))
         {
             byte[] buffer = File.ReadAllBytes(filePath);
             context.Response.ContentType = GetContentType(filePath);

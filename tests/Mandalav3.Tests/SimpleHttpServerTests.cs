@@ -38,7 +38,7 @@ public class SimpleHttpServerTests
         Task serving = server.StartAsync();
         try
         {
-            using var client = new HttpClient();
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
             foreach (var file in files)
             {
                 using var response = await client.GetAsync(prefix + file.Path);
@@ -49,6 +49,14 @@ public class SimpleHttpServerTests
 
             using var missing = await client.GetAsync(prefix + "mandalav3/utility/missing.js");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+
+            // A file that can't be read (here, locked) ends only its own request: the server goes on serving.
+            using (new FileStream(Path.Combine(webAssets, files[1].Path), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                await Record.ExceptionAsync(() => client.GetAsync(prefix + files[1].Path));
+            }
+            using var afterFailure = await client.GetAsync(prefix + files[0].Path);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(webAssets, files[0].Path)), await afterFailure.Content.ReadAsByteArrayAsync());
         }
         finally
         {
