@@ -35,9 +35,7 @@ namespace Mandalav3
         {
             try
             {
-                var g = Guid.NewGuid();
-                string guidString = g.ToString();
-                string appFolder = Path.Combine(Path.GetTempPath(), Environment.UserName ?? "", guidString);
+                string appFolder = Path.Combine(Path.GetTempPath(), Environment.UserName ?? "", Guid.NewGuid().ToString());
 
                 var options = new CoreWebView2EnvironmentOptions()
                 {
