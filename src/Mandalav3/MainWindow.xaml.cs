@@ -121,7 +121,7 @@ namespace Mandalav3
                         
                         if (file != "index.html")
                         {
-                            savePath = Path.Combine(localPath, "mandalav3".ToLower(), "utility", file);
+                            savePath = Path.Combine(localPath, "mandalav3", "utility", file);
                         }
                         else
                         {
